@@ -1,0 +1,10 @@
+using Xunit;
+
+public class LocationAutocompleteTests
+{
+    [Fact]
+    public void GetLocationsAnswersTheTwoNames()
+    {
+        Assert.Equal(new[] { "BeiJing", "ShangHai" }, new LocationAutocomplete().GetLocations());
+    }
+}
