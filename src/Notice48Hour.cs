@@ -304,8 +304,8 @@ public class Notice48Hour : ITimingMailTask
                             propDict.Add("projectName", model.ProjectName);
                             propDict.Add("SiteUrl", ConfigurationManager.AppSettings["WASite"].ToString());
                             propDict.Add("nickName", model.ProjectNickName);
-                            // Needs a RewardID on the back to look up the reward description.
-                            propDict.Add("awardInfo", rewarddalobj.GetModel(back.RewardID.Value).Description);
+                            // A back without a reward is mailed with an empty reward description.
+                            propDict.Add("awardInfo", back.RewardID.HasValue ? rewarddalobj.GetModel(back.RewardID.Value).Description : string.Empty);
                             // Each backer gets the project total, not their own amount.
                             propDict.Add("amount", model.TotalBackAmount.ToString());
 

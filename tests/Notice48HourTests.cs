@@ -118,7 +118,7 @@ public class Notice48HourTests
         Assert.Equal("1>1 System,1>2 Project,1>3 Project", Scalar("SELECT string_agg(\"from\" || '>' || \"to\" || ' ' || msgcategory, ',' ORDER BY id) FROM message"));
         Assert.Contains("1000.00 was raised in all", Assert.Single(MailsTo("owner@wa.test")));
         Assert.Contains("Your reward: A signed kite", Assert.Single(MailsTo("backer@wa.test")));
-        Assert.Empty(MailsTo("follower@wa.test"));
+        Assert.Contains("The project Kite by Owner reached its goal", Assert.Single(MailsTo("follower@wa.test")));
     }
 
     [Fact]
