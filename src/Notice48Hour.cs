@@ -237,7 +237,7 @@ public class Notice48Hour : ITimingMailTask
                         propDict.Add("SiteUrl", ConfigurationManager.AppSettings["WASite"].ToString());
                         // The amount is the project's total raised, not this user's share.
                         propDict.Add("amount", model.TotalBackAmount.ToString());
-                        email.Send(new MailAddress((userdalobj.GetModel(model.ProjectUserId.Value).Email)), "ActionV", propDict);
+                        email.Send(new MailAddress(userdalobj.GetModel(model.ProjectUserId.Value).Email), "ActionV", propDict);
                     }
                     catch (Exception ex)
                     {
@@ -309,7 +309,7 @@ public class Notice48Hour : ITimingMailTask
                             // Each backer gets the project total, not their own amount.
                             propDict.Add("amount", model.TotalBackAmount.ToString());
 
-                            email.Send(new MailAddress((userdalobj.GetModel(back.UserID.Value).Email)), "ActionH", propDict);
+                            email.Send(new MailAddress(userdalobj.GetModel(back.UserID.Value).Email), "ActionH", propDict);
 
                         }
                         catch (Exception ex)
