@@ -327,8 +327,8 @@ public class Notice48Hour : ITimingMailTask
         // they are not.
         if (DateTime.Now.Hour >= 22 || DateTime.Now.Hour <= 3)
         {
-            QuasaLia.WADAL.Management.EmailList emailListBll = new QuasaLia.WADAL.Management.EmailList();
-            DataTable emailListTable = emailListBll.GetList("status='" + EmailStatus.WaitSend.ToString() + "'").Tables[0];
+            QuasaLia.WADAL.Management.EmailList emaillistdalobj = new QuasaLia.WADAL.Management.EmailList();
+            DataTable emailListTable = emaillistdalobj.GetList("status='" + EmailStatus.WaitSend.ToString() + "'").Tables[0];
             foreach (DataRow row in emailListTable.Rows)
             {
                 try
@@ -342,9 +342,9 @@ public class Notice48Hour : ITimingMailTask
                     //发送邮件
                     email.Send(new MailAddress(emailTo), "ActionT", propDict);
                     //修改状态
-                    QuasaLia.WAModel.Management.EmailList elModel = emailListBll.GetModel(int.Parse(row["ID"].ToString()));
+                    QuasaLia.WAModel.Management.EmailList elModel = emaillistdalobj.GetModel(int.Parse(row["ID"].ToString()));
                     elModel.Status = EmailStatus.Sent.ToString();
-                    emailListBll.Update(elModel);
+                    emaillistdalobj.Update(elModel);
                 }
                 catch (Exception ex)
                 {
